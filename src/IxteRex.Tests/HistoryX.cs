@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Windows.Foundation;
 using Windows.UI.Core;
-using IxteRex.Classes;
 using IxteRex.Logic;
 
 using static IxteRex.Helpers.HelpMethods;

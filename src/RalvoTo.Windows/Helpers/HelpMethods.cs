@@ -11,7 +11,7 @@ using System.Collections.Generic;
 
 namespace IxteRex.Helpers
 {
-	public class HelpMethods
+	public static class HelpMethods
 	{
 		public static string SmartXor(string input)
 		{
@@ -31,7 +31,7 @@ namespace IxteRex.Helpers
 
 			return new String(stringChars);
 		}
-		public static T DeepClone<T>(T obj)
+		public static T DeepClone<T>(this T obj)
 		{
 			return JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(obj));
 		}
@@ -55,7 +55,7 @@ namespace IxteRex.Helpers
 			return names;
 		}
 
-		public static bool CompareEqual<T>(T obj1, T obj2)
+		public static bool CompareEqual<T>(this T obj1, T obj2)
 		{
 			var ins1 = JsonConvert.SerializeObject(obj1);
 			var ins2 = JsonConvert.SerializeObject(obj2);

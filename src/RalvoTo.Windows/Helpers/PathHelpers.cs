@@ -1,13 +1,7 @@
 using System;
 using System.Linq;
 using System.Text;
-using Amazon;
-using Amazon.S3;
-using Amazon.S3.Transfer;
-using SI.PhotoTaker.CustomConrols.Logic;
-using SmartPhotoTaker.Models.Logic;
 using IxteRex.Logic;
-using IxteRex.Repositories;
 using IxteRex.Types;
 
 namespace IxteRex.Helpers

@@ -7,7 +7,6 @@ using IxteRex.Helpers;
 using IxteRex.Types;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using static IxteRex.Data.Globals;
 using RalvoTo.Types;
 
 namespace IxteRex.Logic

@@ -1,5 +1,13 @@
 namespace IxteRex.Types
 {
+    public enum LogLevel
+    {
+        Info,
+        Normal,
+        Warning,
+        Error
+    }
+
     public static class ErrorLevelExtensions
     {
         public static string ToFriendlyString(this LogLevel me)

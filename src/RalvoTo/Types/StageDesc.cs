@@ -1,0 +1,8 @@
+namespace RalvoTo.Types
+{
+    public class StageDesc
+    {
+        public string shortDesc;
+        public string fullDesc;
+    }
+}

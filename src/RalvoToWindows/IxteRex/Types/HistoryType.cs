@@ -1,0 +1,8 @@
+namespace IxteRex.Types
+{
+    public enum HistoryType
+    {
+        Unsent = 0,
+        History = 1
+    }
+}

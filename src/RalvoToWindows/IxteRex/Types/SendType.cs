@@ -1,0 +1,7 @@
+namespace IxteRex.Types
+{
+    public static class SendType
+    {
+        public const int Manual = 0;
+    }
+}

@@ -1,0 +1,21 @@
+using System.Threading.Tasks;
+using Xunit;
+
+// The app's state (its folder, settings and database) is global: one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace IxteRex.Tests
+{
+    // The first commit's own self-tests, run on a UI thread as the app runs them.
+    public class SelfTests
+    {
+        [Fact]
+        public Task HistoryDb() => UiThread.Run(HistoryDbTest.Start);
+
+        [Fact]
+        public Task HistoryX() => UiThread.Run(HistoryXTest.Start);
+
+        [Fact]
+        public Task HistoryPhoto() => UiThread.Run(HistoryPhotoTest.Start);
+    }
+}
