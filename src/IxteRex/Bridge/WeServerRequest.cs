@@ -5,7 +5,7 @@ namespace IxteRex.Bridge
 {
     public class WeServerRequest
     {
-        public const string ServerUrl = "https://capture-server.example/";
+        public static string ServerUrl = "https://capture-server.example/";
 
         public static async Task<string> HttpPostJson(string urlPart, string data)
         {

@@ -50,6 +50,7 @@ namespace IxteRex.Logic
             var strStages = JsonTools.GetJsonString(jsonResponse, "photoStages", "");
             if (strStages.Length > 0)
                 await FileBridge.WriteAllText("Stages.json", strStages);
+            AppSettings.IsStages = (await GetStages()).Count > 0;
         }
 
         public static async Task<List<RalvoTo.Types.StageDesc>> GetStages()
