@@ -354,7 +354,7 @@ namespace IxteRex
 
             if (compulsoryEmptyControl != null)
             {
-                await HelpMethods.ShowMessageAsync("Please fill " + compulsoryEmptyControl.MetaField.dateFormat + " field!");
+                await HelpMethods.ShowMessageAsync("Please fill " + compulsoryEmptyControl.MetaField.description + " field!");
                 return false;
             }
 

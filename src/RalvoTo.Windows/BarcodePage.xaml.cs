@@ -250,10 +250,11 @@ namespace IxteRex
 
         private Result ScanBitmap(WriteableBitmap writeableBmp)
         {
-            var barcodeReader = new BarcodeReader();
+            var barcodeReader = new BarcodeReader<WriteableBitmap>(bitmap => new RGBLuminanceSource(
+                bitmap.PixelBuffer.ToArray(), bitmap.PixelWidth, bitmap.PixelHeight, RGBLuminanceSource.BitmapFormat.BGRA32));
             barcodeReader.AutoRotate = true; // more complete read (but less performance)
             barcodeReader.Options.TryHarder = true; // more complete read (but less performance)
-            return barcodeReader.DecodeBitmap(writeableBmp);
+            return barcodeReader.Decode(writeableBmp);
         }
 
         private void backButton_Click(object sender, RoutedEventArgs e)

@@ -52,10 +52,15 @@ namespace IxteRex
 
         private void navigationHelper_LoadState(object sender, LoadStateEventArgs e)
         {
+            CreateByTxtBox.Text = AppSettings.CreatedBy;
+            EmailTxtBox.Text = AppSettings.Email;
+            AccCodeTxtBox.Text = AppSettings.AccountCode;
         }
 
         private void navigationHelper_SaveState(object sender, SaveStateEventArgs e)
         {
+            AppSettings.CreatedBy = CreateByTxtBox.Text;
+            AppSettings.Email = EmailTxtBox.Text;
         }
 
         #region Navigation support
@@ -120,6 +125,7 @@ namespace IxteRex
                 }
                 if (await ServerDataLogic.SmartAccountCheck(AccCodeTxtBox.Text))
                 {
+                    AppSettings.AccountCode = AccCodeTxtBox.Text;
                     await HelpMethods.ShowMessageAsync("Account Code successfully changed!");                   
                 }
                 else

@@ -52,6 +52,29 @@ namespace IxteRex.Types
 			this.name = name;
 			this.description = description;
 		}
+
+		// The text as capStyle wants it: all upper case, or a capital at the start of each word or sentence.
+		public string ApplyCapStyle(string text)
+		{
+			if (capStyle == CapType.CAP_ALL)
+				return text.ToUpper();
+			if (capStyle != CapType.CAP_WORD && capStyle != CapType.CAP_SENT)
+				return text;
+
+			var chars = text.ToCharArray();
+			bool capNext = true;
+			for (int i = 0; i < chars.Length; i++)
+			{
+				if (capNext && char.IsLetterOrDigit(chars[i]))
+				{
+					chars[i] = char.ToUpper(chars[i]);
+					capNext = false;
+				}
+				if (capStyle == CapType.CAP_WORD ? char.IsWhiteSpace(chars[i]) : ".!?".IndexOf(chars[i]) >= 0)
+					capNext = true;
+			}
+			return new string(chars);
+		}
 	}
 
 	

@@ -66,6 +66,17 @@ namespace IxteRex.UI
            
         }
 
+        private void textBox_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            var capped = MetaField.ApplyCapStyle(this.textBox.Text);
+            if (capped != this.textBox.Text)
+            {
+                var caret = this.textBox.SelectionStart;
+                this.textBox.Text = capped;
+                this.textBox.SelectionStart = caret;
+            }
+        }
+
         private void textBox_GotFocus(object sender, RoutedEventArgs e)
         {
             if (_RunByClick && _BarcodeField)
