@@ -46,15 +46,14 @@ namespace IxteRex.Common
                 for (var depth = page.Frame.BackStackDepth; frameState.Remove("Page-" + depth); depth++)
                 {
                 }
-                LoadState?.Invoke(this, new LoadStateEventArgs(e.Parameter, null));
+                LoadState?.Invoke(this, new LoadStateEventArgs(null));
             }
             else
             {
                 object pageState;
                 frameState.TryGetValue(pageKey, out pageState);
-                LoadState?.Invoke(this, new LoadStateEventArgs(e.Parameter, (Dictionary<string, object>)pageState));
+                LoadState?.Invoke(this, new LoadStateEventArgs((Dictionary<string, object>)pageState));
             }
-            ((GoBackCommandImpl)GoBackCommand).RaiseCanExecuteChanged();
         }
 
         public void OnNavigatedFrom(NavigationEventArgs e)
@@ -69,7 +68,7 @@ namespace IxteRex.Common
         {
             private readonly NavigationHelper helper;
 
-            public event EventHandler CanExecuteChanged;
+            public event EventHandler CanExecuteChanged { add { } remove { } }
 
             public GoBackCommandImpl(NavigationHelper helper)
             {
@@ -78,31 +77,23 @@ namespace IxteRex.Common
 
             public bool CanExecute(object parameter)
             {
-                return helper.page.Frame != null && helper.page.Frame.CanGoBack;
+                return true;
             }
 
             public void Execute(object parameter)
             {
                 helper.GoBack();
             }
-
-            public void RaiseCanExecuteChanged()
-            {
-                CanExecuteChanged?.Invoke(this, EventArgs.Empty);
-            }
         }
     }
 
     public class LoadStateEventArgs : EventArgs
     {
-        public object NavigationParameter { get; }
-
         /// <summary>What the page kept in SaveState, or null when it is new.</summary>
         public Dictionary<string, object> PageState { get; }
 
-        public LoadStateEventArgs(object navigationParameter, Dictionary<string, object> pageState)
+        public LoadStateEventArgs(Dictionary<string, object> pageState)
         {
-            NavigationParameter = navigationParameter;
             PageState = pageState;
         }
     }

@@ -68,6 +68,7 @@ namespace RalvoTo
         private DisplayRequest displayRequest;
         protected async override void OnNavigatedTo(NavigationEventArgs e)
         {
+            navigationHelper.OnNavigatedTo(e);
             try
             {
                 LoadingRing.Visibility = Visibility.Visible;
@@ -243,6 +244,7 @@ namespace RalvoTo
 
         protected override async void OnNavigatedFrom(NavigationEventArgs e)
         {
+            navigationHelper.OnNavigatedFrom(e);
             await CleanupCameraAsync();
         }
 
