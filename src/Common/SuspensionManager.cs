@@ -18,7 +18,6 @@ namespace IxteRex.Common
         private const string NavigationKey = "Navigation";
 
         private static readonly Dictionary<Frame, string> registeredFrames = new Dictionary<Frame, string>();
-        private static readonly Dictionary<Frame, Dictionary<string, object>> unregisteredFrameStates = new Dictionary<Frame, Dictionary<string, object>>();
         private static readonly DataContractSerializer serializer = new DataContractSerializer(
             typeof(Dictionary<string, object>), new[] { typeof(Dictionary<string, object>) });
 
@@ -31,13 +30,7 @@ namespace IxteRex.Common
 
         public static Dictionary<string, object> SessionStateForFrame(Frame frame)
         {
-            string key;
-            if (!registeredFrames.TryGetValue(frame, out key))
-            {
-                if (!unregisteredFrameStates.ContainsKey(frame))
-                    unregisteredFrameStates[frame] = new Dictionary<string, object>();
-                return unregisteredFrameStates[frame];
-            }
+            var key = registeredFrames[frame];
             if (!SessionState.ContainsKey(key))
                 SessionState[key] = new Dictionary<string, object>();
             return (Dictionary<string, object>)SessionState[key];

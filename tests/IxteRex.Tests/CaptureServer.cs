@@ -31,7 +31,6 @@ namespace IxteRex.Tests
                     "--", "--urls", url, "--DataFolder", DataFolder },
                 RedirectStandardOutput = true,
             });
-            process.OutputDataReceived += (s, e) => { };
             process.BeginOutputReadLine();
 
             using (var client = new System.Net.Http.HttpClient())
