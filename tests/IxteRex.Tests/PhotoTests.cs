@@ -14,7 +14,7 @@ using Xunit;
 namespace IxteRex.Tests
 {
     [Collection("CaptureServer")]
-    public class PhotoTests
+    public class PhotoTests : IAsyncLifetime
     {
         private readonly CaptureServer server;
 
@@ -22,6 +22,11 @@ namespace IxteRex.Tests
         {
             this.server = server;
         }
+
+        // As App.OnLaunched does before any page saves an estimate.
+        public Task InitializeAsync() => HistoryDb.CheckDatabase();
+
+        public Task DisposeAsync() => Task.CompletedTask;
 
         [Fact]
         public async Task PhotosAreScaledToMinPhotoSizeIntoTheEstimate()

@@ -7,8 +7,13 @@ using Xunit;
 namespace IxteRex.Tests
 {
     // The first commit's own self-tests, run on a UI thread as the app runs them.
-    public class SelfTests
+    public class SelfTests : IAsyncLifetime
     {
+        // As App.OnLaunched does before any page reads or saves an estimate.
+        public Task InitializeAsync() => IxteRex.Logic.HistoryDb.CheckDatabase();
+
+        public Task DisposeAsync() => Task.CompletedTask;
+
         [Fact]
         public Task HistoryDb() => UiThread.Run(HistoryDbTest.Start);
 

@@ -73,7 +73,7 @@ namespace IxteRex.Tests
             await WaitForLog("Windows version 1.0.0.0");
             await Task.Delay(500);
 
-            Assert.Single(Logs().Where(log => (string)log["data"][0]["body"] == "Windows version 1.0.0.0"));
+            Assert.Single(Logs(), log => (string)log["data"][0]["body"] == "Windows version 1.0.0.0");
         }
 
         private JObject[] Logs()
