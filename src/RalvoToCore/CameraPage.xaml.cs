@@ -81,7 +81,7 @@ namespace IxteRex
                 bool hasCamera = await this.CheckCameraAsync();
                 if (hasCamera)
                 {
-                    await this.StartPreviewAsync(SettingTool.GetInt(Consts.CameraId));
+                    await this.StartPreviewAsync(SettingTool.GetInt(Consts.CameraId, 0));
                     displayRequest.RequestActive();
                     DisplayInformation.AutoRotationPreferences = DisplayOrientations.Landscape;
                 }
@@ -322,7 +322,7 @@ namespace IxteRex
                     mediaCapture = null;
                 }
 
-                await StartPreviewAsync(SettingTool.GetInt(Consts.CameraId)+1);
+                await StartPreviewAsync(SettingTool.GetInt(Consts.CameraId, 0)+1);
             }
             catch (Exception ex)
             {
