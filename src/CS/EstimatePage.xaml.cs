@@ -133,7 +133,7 @@ namespace IxteRex
         /// serializable state.</param>
         private async void navigationHelper_SaveState(object sender, SaveStateEventArgs e)
         {
-            SetEstFromUi();
+            await SetEstFromUi();
 
             if (!_leavePage) await HistoryX.SaveEstimate(_curEst);
 
@@ -218,7 +218,7 @@ namespace IxteRex
             }
         }
 
-        private async void SetEstFromUi()
+        private async Task SetEstFromUi()
         {
             foreach (var c in _estControls)
             {
@@ -238,7 +238,7 @@ namespace IxteRex
         {
             try
             {
-                SetEstFromUi();
+                await SetEstFromUi();
                 await CheckCleanEst();
                 if (AppSettings.IsStages)
                 {
@@ -316,7 +316,7 @@ namespace IxteRex
 
                 LoadingRing.Visibility = Windows.UI.Xaml.Visibility.Visible;
 
-                SetEstFromUi();
+                await SetEstFromUi();
                 await HistoryX.SaveEstimate(_curEst);
                 await Uploader.UploadEstimate(_curEst);
 
@@ -391,7 +391,7 @@ namespace IxteRex
 
         private async void backButton_Click(object sender, RoutedEventArgs e)
         {
-            SetEstFromUi();
+            await SetEstFromUi();
             var savedEst = await HistoryX.GetEstimate(_originalId, false);
             if (HelpMethods.CompareEst(savedEst, _curEst))
             {
