@@ -37,7 +37,7 @@ namespace IxteRex.Tests
 
         private static async Task InsertTest()
         {
-            Init();
+            await Init();
 
             EstimateModel model = new EstimateModel()
             {
@@ -60,7 +60,7 @@ namespace IxteRex.Tests
 
         private static async Task UpdateTest()
         {
-            Init();
+            await Init();
 
             EstimateModel model = new EstimateModel()
             {
@@ -91,7 +91,7 @@ namespace IxteRex.Tests
 
         private static async Task DeleteTest()
         {
-            Init();
+            await Init();
 
             EstimateModel model = new EstimateModel()
             {
@@ -112,7 +112,7 @@ namespace IxteRex.Tests
 
         private static async Task GetsTest()
         {
-            Init();
+            await Init();
 
             EstimateModel model1 = new EstimateModel()
             {
@@ -156,6 +156,8 @@ namespace IxteRex.Tests
             var data = await HistoryDb.GetAllEstModels();
 
             //check
+            if (data.Count != expModels.Count)
+                throw new Exception("Get all models not equal");
             for(int i =0; i < data.Count; i++)
             {
                 if (!ModelsEqual(data[i], expModels[i]))
@@ -164,6 +166,8 @@ namespace IxteRex.Tests
 
             var data2 = await HistoryDb.GetEstModels(1);
 
+            if (data2.Count != estModel.Count)
+                throw new Exception("Get all models not equal");
             for (int i = 0; i < data2.Count; i++)
             {
                 if (!ModelsEqual(data2[i], estModel[i]))
@@ -178,7 +182,7 @@ namespace IxteRex.Tests
             return HelpMethods.CompareEqual(model1, model2);
         }
 
-        private static async void Init()
+        private static async Task Init()
         {
             await HistoryDb.DeleteAll();
         }
