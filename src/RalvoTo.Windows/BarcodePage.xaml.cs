@@ -141,6 +141,7 @@ namespace IxteRex
 
         protected override async void OnNavigatedFrom(NavigationEventArgs e)
         {
+            Application.Current.Suspending -= this.Application_Suspending;
             await CleanupCameraAsync();
         }
 
@@ -207,6 +208,7 @@ namespace IxteRex
                     bitmap.SetSource(stream);
 
                     result = ScanBitmap(bitmap);
+                    stream.Dispose();
                     await file.DeleteAsync(StorageDeleteOption.PermanentDelete);
                 }
 
@@ -294,6 +296,7 @@ namespace IxteRex
             }
             catch (Exception ex)
             {
+                if (this.isPreviewing && this.displayRequest != null) this.displayRequest.RequestRelease();
                 this.isPreviewing = false;
                 this.displayRequest = null;
                 ExceptionHandler.LogException(ex);

@@ -159,6 +159,7 @@ namespace IxteRex
             }
             catch (Exception ex)
             {
+                LoadingRing.Visibility = Visibility.Collapsed;
                 ExceptionHandler.LogException(ex);
                 await HelpMethods.ShowMessageAsync(ex.Message);
             }
@@ -176,6 +177,7 @@ namespace IxteRex
             }
             catch (Exception ex)
             {
+                LoadingRing.Visibility = Visibility.Collapsed;
                 ExceptionHandler.LogException(ex);
                 await HelpMethods.ShowMessageAsync(ex.Message);
             }
@@ -230,6 +232,7 @@ namespace IxteRex
 
         protected async override void OnNavigatedFrom(NavigationEventArgs e)
         {
+            Application.Current.Suspending -= Application_Suspending;
             await CleanupCameraAsync();
         }
 
@@ -326,6 +329,10 @@ namespace IxteRex
             }
             catch (Exception ex)
             {
+                if (isPreviewing && displayRequest != null)
+                {
+                    displayRequest.RequestRelease();
+                }
                 isPreviewing = false;
                 displayRequest = null;
                 ExceptionHandler.LogException(ex);

@@ -173,6 +173,7 @@ namespace RalvoTo
             }
             catch (Exception ex)
             {
+                LoadingRing.Visibility = Visibility.Collapsed;
                 ExceptionHandler.LogException(ex);
                 await HelpMethods.ShowMessageAsync(ex.Message);
             }
@@ -190,6 +191,7 @@ namespace RalvoTo
             }
             catch (Exception ex)
             {
+                LoadingRing.Visibility = Visibility.Collapsed;
                 ExceptionHandler.LogException(ex);
                 await HelpMethods.ShowMessageAsync(ex.Message);
             }
@@ -245,6 +247,7 @@ namespace RalvoTo
         protected override async void OnNavigatedFrom(NavigationEventArgs e)
         {
             navigationHelper.OnNavigatedFrom(e);
+            Application.Current.Suspending -= Application_Suspending;
             await CleanupCameraAsync();
         }
 
@@ -340,8 +343,10 @@ namespace RalvoTo
             }
             catch (Exception ex)
             {
+                if (this.isPreviewing && this.displayRequest != null)
+                    this.displayRequest.RequestRelease();
                 this.isPreviewing = false;
-                this.displayRequest = null;// Set to null so we will not need to release it
+                this.displayRequest = null;// Released above if it was active; set to null so cleanup will not release it again
                 ExceptionHandler.LogException(ex);
                 await HelpMethods.ShowMessageAsync(ex.Message);
             }
