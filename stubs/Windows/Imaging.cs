@@ -17,19 +17,39 @@ namespace Windows.Graphics.Imaging
         public BitmapInterpolationMode InterpolationMode { get; set; }
     }
 
+    // Reads the image's size when it is made and its pixels only when they are asked for, from the
+    // stream it was made on, so that stream must stay open and unchanged until then.
     public sealed class BitmapDecoder
     {
-        internal SKBitmap Bitmap { get; private set; }
+        private IRandomAccessStream stream;
+        private long start;
 
-        public uint PixelWidth => (uint)Bitmap.Width;
-        public uint PixelHeight => (uint)Bitmap.Height;
+        public uint PixelWidth { get; private set; }
+        public uint PixelHeight { get; private set; }
 
         public static Task<BitmapDecoder> CreateAsync(IRandomAccessStream stream)
         {
-            var bitmap = SKBitmap.Decode(stream.Stream);
-            if (bitmap == null)
+            var decoder = new BitmapDecoder { stream = stream, start = stream.Stream.Position };
+            var info = SKBitmap.DecodeBounds(decoder.Read());
+            if (info.Width == 0)
                 throw new InvalidDataException("No imaging component suitable to complete this operation was found.");
-            return Task.FromResult(new BitmapDecoder { Bitmap = bitmap });
+            decoder.PixelWidth = (uint)info.Width;
+            decoder.PixelHeight = (uint)info.Height;
+            return Task.FromResult(decoder);
+        }
+
+        internal SKBitmap Decode()
+        {
+            return SKBitmap.Decode(Read()) ?? throw new InvalidDataException("The image data is corrupt.");
+        }
+
+        private byte[] Read()
+        {
+            var bytes = new MemoryStream();
+            stream.Stream.Position = start;
+            stream.Stream.CopyTo(bytes);
+            stream.Stream.Position = start;
+            return bytes.ToArray();
         }
     }
 
@@ -45,10 +65,10 @@ namespace Windows.Graphics.Imaging
             return Task.FromResult(new BitmapEncoder { stream = stream, decoder = bitmapDecoder });
         }
 
-        // Writes the decoder's image, scaled by BitmapTransform, as a JPEG over the stream.
+        // Writes the decoder's image, scaled by BitmapTransform, as a JPEG over the stream, which it does not truncate.
         public Task FlushAsync()
         {
-            var source = decoder.Bitmap;
+            using var source = decoder.Decode();
             int width = BitmapTransform.ScaledWidth > 0 ? (int)BitmapTransform.ScaledWidth : source.Width;
             int height = BitmapTransform.ScaledHeight > 0 ? (int)BitmapTransform.ScaledHeight : source.Height;
             var sampling = BitmapTransform.InterpolationMode == BitmapInterpolationMode.Cubic
@@ -60,7 +80,6 @@ namespace Windows.Graphics.Imaging
                 var output = stream.Stream;
                 output.Position = 0;
                 data.SaveTo(output);
-                output.SetLength(output.Position);
                 output.Flush();
             }
             return Task.CompletedTask;

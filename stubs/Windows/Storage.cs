@@ -222,10 +222,35 @@ namespace Windows.Storage.Streams
     public interface IRandomAccessStream : IDisposable
     {
         Stream Stream { get; }
+
+        ulong Size { get => (ulong)Stream.Length; set => Stream.SetLength((long)value); }
+
+        void Seek(ulong position) => Stream.Position = (long)position;
     }
 
     public interface IRandomAccessStreamWithContentType : IRandomAccessStream
     {
+    }
+
+    public sealed class InMemoryRandomAccessStream : IRandomAccessStream
+    {
+        public Stream Stream { get; } = new MemoryStream();
+
+        public void Dispose()
+        {
+            Stream.Dispose();
+        }
+    }
+
+    public static class RandomAccessStream
+    {
+        // Copies from the source's position to the destination's, as the Windows Runtime does.
+        public static async Task<ulong> CopyAsync(IRandomAccessStream source, IRandomAccessStream destination)
+        {
+            var start = destination.Stream.Position;
+            await source.Stream.CopyToAsync(destination.Stream);
+            return (ulong)(destination.Stream.Position - start);
+        }
     }
 
     internal sealed class FileRandomAccessStream : IRandomAccessStreamWithContentType

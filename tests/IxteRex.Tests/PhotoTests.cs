@@ -66,6 +66,9 @@ namespace IxteRex.Tests
 
             Assert.True(est.MediaItems[1].IsCompressed);
             Assert.Equal((1024, 1861), await Size(raw));
+            // Compressed in place: the file ends where its JPEG ends, with nothing of the larger raw photo after it.
+            var compressed = File.ReadAllBytes((await FileBridge.PathToFile(raw)).Path);
+            Assert.Equal(compressed.Length - 2, compressed.AsSpan().IndexOf(new byte[] { 0xFF, 0xD9 }));
             var sent = JObject.Parse(File.ReadAllText(Path.Combine(server.DataFolder, "estimates", est.ServerId + ".json")));
             Assert.Equal("DEMO-1", (string)sent["accCode"]);
             Assert.Equal("Ann Smith", (string)sent["createdBy"]);

@@ -47,9 +47,13 @@ namespace IxteRex.Helpers
         private static async Task ResizeImage(StorageFile inputFile, int requestedMinSide)
         {
             BitmapDecoder decoder;
+            // A copy in memory: the decoder reads its pixels only when the encoder flushes, over the same file.
+            IRandomAccessStream source = new InMemoryRandomAccessStream();
             using (IRandomAccessStreamWithContentType stream = await inputFile.OpenReadAsync())
             {
-                decoder = await BitmapDecoder.CreateAsync(stream);
+                await RandomAccessStream.CopyAsync(stream, source);
+                source.Seek(0);
+                decoder = await BitmapDecoder.CreateAsync(source);
             }
 
             uint originalWidth = decoder.PixelWidth;
@@ -57,6 +61,7 @@ namespace IxteRex.Helpers
 
             using (IRandomAccessStream writeStream = await inputFile.OpenAsync(FileAccessMode.ReadWrite))
             {
+                writeStream.Size = 0;
                 BitmapEncoder encoder = await BitmapEncoder.CreateForTranscodingAsync(writeStream, decoder);
 
                 double widthRatio = (double)requestedMinSide / originalWidth;
