@@ -47,6 +47,16 @@ namespace IxteRex.Tests
         }
 
         [Fact]
+        public async Task TextIsWrittenIntoFoldersThatDoNotExistYet()
+        {
+            var path = "temp/" + Guid.NewGuid().ToString("N") + "/templates/MetaTemplate.json";
+
+            await IxteRex.Bridge.FileBridge.WriteAllText(path, "[]");
+
+            Assert.Equal("[]", await IxteRex.Bridge.FileBridge.ReadAllText(path));
+        }
+
+        [Fact]
         public async Task ExceptionsAreLoggedWithTheDevicePart()
         {
             AppSettings.AccountCode = "DEMO-1";

@@ -16,6 +16,8 @@ namespace IxteRex.Bridge
         public static async Task Copy(string relSource, string relDest)
         {
             var savedSourceFile = await PathToFile(relSource);
+            if (savedSourceFile == null)
+                return;
             var destFolder = await CreateFoldersToFile(relDest);
 
             await savedSourceFile.CopyAsync(destFolder, Path.GetFileName(relDest), NameCollisionOption.ReplaceExisting);
@@ -59,6 +61,7 @@ namespace IxteRex.Bridge
 
         public static async Task WriteAllText(string relFile, string data)
         {
+            await CreateFoldersToFile(relFile);
             var savedFile = await PathToFile(relFile, true);
             await FileIO.WriteTextAsync(savedFile, data);
         }
