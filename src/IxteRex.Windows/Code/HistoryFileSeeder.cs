@@ -20,6 +20,7 @@ namespace IxteRex.Tests
             catch (Exception ex)
             {
                 ex.ToString();
+                throw;
             }
 
         }
@@ -47,7 +48,7 @@ namespace IxteRex.Tests
             var est2 = new Estimate();
             await HistoryX.SaveEstimate(est2); //Need to save it first so that "CreationDate" is set
             est2.DateModified = DateTime.Now.AddDays(-2);
-            est2.MetaData.Add("barcode ", "AH456");
+            est2.MetaData.Add("barcode", "AH456");
             est2.MetaData.Add("date", "White Man");
             est2.MetaData.Add("Text", "Sparrow");
             await AddMediaItem(est2, photo1);
@@ -56,7 +57,7 @@ namespace IxteRex.Tests
             var est3 = new Estimate();
             await HistoryX.SaveEstimate(est3); //Need to save it first so that "CreationDate" is set
             est3.DateModified = DateTime.Now.AddDays(-3);
-            est3.MetaData.Add("barcode ", "VW123");
+            est3.MetaData.Add("barcode", "VW123");
             await AddMediaItem(est3, photo2);
             await AddMediaItem(est3, photo3);
             await AddMediaItem(est3, photo1);
@@ -65,7 +66,7 @@ namespace IxteRex.Tests
             var est4 = new Estimate();
             await HistoryX.SaveEstimate(est4); //Need to save it first so that "CreationDate" is set
             est4.DateModified = DateTime.Now.AddDays(-4);
-            est4.MetaData.Add("barcode ", "ST098");
+            est4.MetaData.Add("barcode", "ST098");
             est4.MetaData.Add("Text", "Tit");
             await AddMediaItem(est4, photo2);
             await AddMediaItem(est4, photo3);
@@ -79,7 +80,7 @@ namespace IxteRex.Tests
             var est6 = new Estimate();
             await HistoryX.SaveEstimate(est6); //Need to save it first so that "CreationDate" is set
             est6.DateModified = DateTime.Now.AddDays(-6);
-            est6.MetaData.Add("barcode ", "BG333");
+            est6.MetaData.Add("barcode", "BG333");
             est6.MetaData.Add("date", "Yellow Man");
             est6.MetaData.Add("Text", "Desert Eagle (B-14)");
             await AddMediaItem(est6, photo1);
@@ -90,7 +91,7 @@ namespace IxteRex.Tests
             var est7 = new Estimate();
             await HistoryX.SaveEstimate(est7); //Need to save it first so that "CreationDate" is set
             est7.DateModified = DateTime.Now.AddDays(-7);
-            est7.MetaData.Add("barcode ", "TR145");
+            est7.MetaData.Add("barcode", "TR145");
             est7.MetaData.Add("date", "Violet Man");
             est7.MetaData.Add("Text", "Hawk");
             await AddMediaItem(est7, photo1);
@@ -101,7 +102,7 @@ namespace IxteRex.Tests
             var est8 = new Estimate();
             await HistoryX.SaveEstimate(est8); //Need to save it first so that "CreationDate" is set
             est8.DateModified = DateTime.Now.AddDays(-7);
-            est8.MetaData.Add("barcode ", "TT456");
+            est8.MetaData.Add("barcode", "TT456");
             est8.MetaData.Add("date", "Black Man");
             est8.MetaData.Add("Text", "Cheezh");
             await AddMediaItem(est8, photo1);
@@ -112,7 +113,7 @@ namespace IxteRex.Tests
             var est9 = new Estimate();
             await HistoryX.SaveEstimate(est9); //Need to save it first so that "CreationDate" is set
             est9.DateModified = DateTime.Now.AddDays(-8);
-            est9.MetaData.Add("barcode ", "RR456");
+            est9.MetaData.Add("barcode", "RR456");
             est9.MetaData.Add("date", "Black Man");
             est9.MetaData.Add("Text", "Cheezh");
             await AddMediaItem(est9, photo1);

@@ -10,7 +10,7 @@ namespace IxteRex.Logic
     public class Uploader
     {
         /// <summary>
-        /// Sends each photo of the estimate, compressed first where it isn't yet, then the estimate itself,
+        /// Sends each photo of the estimate that is still on the disk, compressed first where it isn't yet, then the estimate itself,
         /// and keeps the id that the server gives it. Throws the server's error when it refuses either.
         /// </summary>
         public static async Task UploadEstimate(Estimate est)
@@ -27,6 +27,8 @@ namespace IxteRex.Logic
 
                 var amazonPath = PathHelpers.GetAmazonPath(est, item);
                 var photoFile = await FileBridge.PathToFile(item.RelativePath);
+                if (photoFile == null)
+                    continue;
                 var fileParam = new MultiPartFileParam()
                 {
                     ParamName = "file",
