@@ -151,7 +151,7 @@ namespace IxteRex
             try
             {
                 LoadingRing.Visibility = Visibility.Visible;
-                await PhotoEncoder.ProcessPhotoAcync(_photoFile,_curEst, false);
+                await PhotoEncoder.ProcessPhotoAsync(_photoFile,_curEst, false);
                 
                 imagePreview.Source = null;
                 LoadingRing.Visibility = Visibility.Collapsed;
@@ -171,7 +171,7 @@ namespace IxteRex
             {
                 LoadingRing.Visibility = Visibility.Visible;
 
-                await PhotoEncoder.ProcessPhotoAcync(_photoFile, _curEst, false);
+                await PhotoEncoder.ProcessPhotoAsync(_photoFile, _curEst, false);
                 
                 NavigationHelper.GoBack();
             }
@@ -183,7 +183,7 @@ namespace IxteRex
             }
         }
 
-        private async void retryhBtn_Click(object sender, RoutedEventArgs e)
+        private async void retryBtn_Click(object sender, RoutedEventArgs e)
         {
             try
             {

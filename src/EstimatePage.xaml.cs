@@ -278,7 +278,7 @@ namespace IxteRex
                 {
                     foreach (var item in photosfiles)
                     {
-                       await PhotoEncoder.ProcessPhotoAcync(item, _curEst, true);
+                       await PhotoEncoder.ProcessPhotoAsync(item, _curEst, true);
                     }
                     
                 }
@@ -383,7 +383,7 @@ namespace IxteRex
             if (photo != null)
             {
                 LoadingRing.Visibility = Windows.UI.Xaml.Visibility.Visible;
-                await PhotoEncoder.ProcessPhotoAcync(photo, _curEst, false);
+                await PhotoEncoder.ProcessPhotoAsync(photo, _curEst, false);
                 LoadingRing.Visibility = Windows.UI.Xaml.Visibility.Collapsed;
                 RunCamera(); //Take next photo
             }
@@ -438,13 +438,13 @@ namespace IxteRex
             var savedEst = await HistoryX.GetEstimate(_originalId, false);
             if (savedEst.SendType == 0)
             {
-                await ReplaseEstimate();
+                await ReplaceEstimate();
                 return;
             }
             await HistoryX.SaveEstimate(_curEst);
         }
 
-        private async Task ReplaseEstimate()
+        private async Task ReplaceEstimate()
         {
             var estimate = await HistoryX.GetEstimate(_originalId, false);
             await HistoryX.DeleteEstimate(_curEst.Id);

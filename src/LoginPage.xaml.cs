@@ -28,9 +28,9 @@ namespace IxteRex
                 {
                     LoadingRing.Visibility = Visibility.Visible;
 
-                    bool smartAccountExsits = await ServerDataLogic.SmartAccountCheck(accCodeTextBox.Text);
+                    bool smartAccountExists = await ServerDataLogic.SmartAccountCheck(accCodeTextBox.Text);
 
-                    if (smartAccountExsits)
+                    if (smartAccountExists)
                     {
                         saveData();
                         Frame.Navigate(typeof(MainPage));

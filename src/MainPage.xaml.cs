@@ -32,7 +32,7 @@ namespace IxteRex
             openPage(typeof(EstimatePage), -1);
         }
 
-        private void unsentBth_Click(object sender, RoutedEventArgs e)
+        private void unsentBtn_Click(object sender, RoutedEventArgs e)
         {
             openPage(typeof(HistoryPage), HistoryType.Unsent);
         }

@@ -92,7 +92,7 @@ namespace IxteRex
 
         private ObservableDictionary defaultViewModel = new ObservableDictionary();
 
-        private async void updateSereverData_Click(object sender, RoutedEventArgs e)
+        private async void updateServerData_Click(object sender, RoutedEventArgs e)
         {
             if (HelpMethods.isNetworkAvailable(true))
             {
@@ -103,13 +103,13 @@ namespace IxteRex
             }
         }
 
-        string _OriganlAccCode = "";
+        string _OriginalAccCode = "";
 
         private void AccCodeTxtBox_GotFocus(object sender, RoutedEventArgs e)
         {
-            if (_OriganlAccCode.Length == 0)
+            if (_OriginalAccCode.Length == 0)
             {
-                _OriganlAccCode = AppSettings.AccountCode;
+                _OriginalAccCode = AppSettings.AccountCode;
             }
         }
 
@@ -118,9 +118,9 @@ namespace IxteRex
             try
             {
                 LoadingRing.Visibility = Visibility.Visible;
-                if(AccCodeTxtBox.Text.Length ==0 || !HelpMethods.isNetworkAvailable(true) || _OriganlAccCode.Equals(AccCodeTxtBox.Text))
+                if(AccCodeTxtBox.Text.Length ==0 || !HelpMethods.isNetworkAvailable(true) || _OriginalAccCode.Equals(AccCodeTxtBox.Text))
                 {
-                    AccCodeTxtBox.Text = _OriganlAccCode;
+                    AccCodeTxtBox.Text = _OriginalAccCode;
                     return;
                 }
                 if (await ServerDataLogic.SmartAccountCheck(AccCodeTxtBox.Text))
@@ -130,19 +130,19 @@ namespace IxteRex
                 }
                 else
                 {
-                    AccCodeTxtBox.Text = _OriganlAccCode;
+                    AccCodeTxtBox.Text = _OriginalAccCode;
                     await HelpMethods.ShowMessageAsync("Account Code doesn't exist!");
                 }                          
             }
             catch (Exception ex)
             {
-                AccCodeTxtBox.Text = _OriganlAccCode;
+                AccCodeTxtBox.Text = _OriginalAccCode;
                 ExceptionHandler.LogException(ex);
                 await HelpMethods.ShowMessageAsync(ex.Message);               
             }
             finally
             {
-                _OriganlAccCode = "";
+                _OriginalAccCode = "";
                 LoadingRing.Visibility = Visibility.Collapsed;
             }
           

@@ -12,7 +12,7 @@ namespace IxteRex.Helpers
 {
     public class PhotoEncoder
     {
-        public static async Task ProcessPhotoAcync(StorageFile inputPhoto, Estimate curEst, bool fromGallery = false)
+        public static async Task ProcessPhotoAsync(StorageFile inputPhoto, Estimate curEst, bool fromGallery = false)
         {
             if (inputPhoto != null)
             {

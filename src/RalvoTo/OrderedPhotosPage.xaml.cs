@@ -117,8 +117,8 @@ namespace RalvoTo
         private async Task StartPreviewAsync(int cameraId)
         {
             var cameras = await DeviceInformation.FindAllAsync(DeviceClass.VideoCapture);
-            var sikeCameraId = (cameraId % cameras.Count);
-            var cameraInfo = cameras.ElementAtOrDefault(sikeCameraId);
+            var selectedId = (cameraId % cameras.Count);
+            var cameraInfo = cameras.ElementAtOrDefault(selectedId);
 
 
             mediaCapture = new MediaCapture();
@@ -128,7 +128,7 @@ namespace RalvoTo
             await mediaCapture.StartPreviewAsync();
             this.isPreviewing = true;
 
-            SettingTool.SetSetting(Consts.CameraId, sikeCameraId);
+            SettingTool.SetSetting(Consts.CameraId, selectedId);
         }
 
         private async void Border_Tapped(object sender, TappedRoutedEventArgs e)
@@ -156,7 +156,7 @@ namespace RalvoTo
             try
             {
                 this.LoadingRing.Visibility = Visibility.Visible;
-                await PhotoEncoder.ProcessPhotoAcync(_photoFile, _curEst, false);
+                await PhotoEncoder.ProcessPhotoAsync(_photoFile, _curEst, false);
                 imagePreview.Source = null;
                 LoadingRing.Visibility = Visibility.Collapsed;
                 previewGrid.Visibility = Visibility.Collapsed;
@@ -184,7 +184,7 @@ namespace RalvoTo
             try
             {
                 this.LoadingRing.Visibility = Visibility.Visible;
-                await PhotoEncoder.ProcessPhotoAcync(_photoFile, _curEst, false);
+                await PhotoEncoder.ProcessPhotoAsync(_photoFile, _curEst, false);
                 imagePreview.Source = null;
                 LoadingRing.Visibility = Visibility.Collapsed;
                 previewGrid.Visibility = Visibility.Collapsed;

@@ -35,8 +35,8 @@ namespace IxteRex.Tests
             var camera = await WriteJpeg("temp/camera.jpg", 1600, 1200);
             var gallery = await WriteJpeg("temp/gallery.jpg", 1200, 1800);
 
-            await PhotoEncoder.ProcessPhotoAcync(camera, est, false);
-            await PhotoEncoder.ProcessPhotoAcync(gallery, est, true);
+            await PhotoEncoder.ProcessPhotoAsync(camera, est, false);
+            await PhotoEncoder.ProcessPhotoAsync(gallery, est, true);
 
             Assert.False(await FileBridge.Exists("temp/camera.jpg"));
             Assert.True(await FileBridge.Exists("temp/gallery.jpg"));
@@ -57,7 +57,7 @@ namespace IxteRex.Tests
             var est = await HistoryX.GetEstimate(-1, true);
             est.MetaData["reg"] = "AB12CDE";
             est.MetaData["owner"] = "Bob";
-            await PhotoEncoder.ProcessPhotoAcync(await WriteJpeg("temp/a.jpg", 1400, 1100), est, false);
+            await PhotoEncoder.ProcessPhotoAsync(await WriteJpeg("temp/a.jpg", 1400, 1100), est, false);
             var raw = PathHelpers.GetNewPhotoPath(est, "raw.jpg");
             await WriteJpeg(raw, 1100, 2000);
             est.MediaItems.Add(new MediaItem(raw, "11/12/26 10:00:00"));
@@ -89,7 +89,7 @@ namespace IxteRex.Tests
         {
             AppSettings.AccountCode = "NO-SUCH-ACCOUNT";
             var est = await HistoryX.GetEstimate(-1, true);
-            await PhotoEncoder.ProcessPhotoAcync(await WriteJpeg("temp/b.jpg", 1300, 1300), est, false);
+            await PhotoEncoder.ProcessPhotoAsync(await WriteJpeg("temp/b.jpg", 1300, 1300), est, false);
 
             var error = await Assert.ThrowsAsync<Exception>(() => Uploader.UploadEstimate(est));
 
