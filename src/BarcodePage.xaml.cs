@@ -267,12 +267,12 @@ namespace IxteRex
 
         private async Task<bool> CheckCameraAsync()
         {
-            var camerasCount = await DeviceInformation.FindAllAsync(DeviceClass.VideoCapture);
+            var cameras = await DeviceInformation.FindAllAsync(DeviceClass.VideoCapture);
 
-            if (camerasCount.Count == 1)
+            if (cameras.Count == 1)
                 switchBtn.Visibility = Visibility.Collapsed;
 
-            return camerasCount.Count > 0;
+            return cameras.Count > 0;
         }
 
         private async void switchBtn_Click(object sender, RoutedEventArgs e)

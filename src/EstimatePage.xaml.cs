@@ -222,11 +222,11 @@ namespace IxteRex
         {
             foreach (var c in _estControls)
             {
-                var name = c.Text;
-                if (name.Length != 0)
+                var text = c.Text;
+                if (text.Length != 0)
                 {
                     var field = c.MetaField.name;
-                    _curEst.MetaData[field] = name;
+                    _curEst.MetaData[field] = text;
                 }
             }
 

@@ -58,7 +58,7 @@ namespace IxteRex
             get { return this.defaultViewModel; }
         }
 
-        async private void Btn_Click(object sender, RoutedEventArgs e)
+        async private void deleteBtn_Click(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -119,7 +119,7 @@ namespace IxteRex
                     Visibility = Visibility.Collapsed,
                     Tag = est.Id
                 };
-                deleteBtn.Click += Btn_Click;
+                deleteBtn.Click += deleteBtn_Click;
                 deleteBtns.Add(deleteBtn);
 
                 Grid panel = new Grid()

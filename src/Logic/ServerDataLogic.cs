@@ -29,9 +29,9 @@ namespace IxteRex.Logic
 
         private static async Task ExtractMetaTemplate(JObject jsonResponse)
         {
-            var MetaTemplate = JsonTools.GetJsonString(jsonResponse, "metaTpls", "");
-            if (MetaTemplate.Length > 0)
-                await FileBridge.WriteAllText("MetaTemplate.json", MetaTemplate);            
+            var strMetaTemplates = JsonTools.GetJsonString(jsonResponse, "metaTpls", "");
+            if (strMetaTemplates.Length > 0)
+                await FileBridge.WriteAllText("MetaTemplate.json", strMetaTemplates);            
         }
 
         public static async Task<List<IxteRex.Types.MetaTemplate>> GetCustomFields()
