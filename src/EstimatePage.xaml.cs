@@ -96,7 +96,6 @@ namespace IxteRex
         {
             try
             {
-                Estimate restored_state = null;
                 if (e.PageState != null)
                     if (e.PageState.ContainsKey(EST_ID_EXT))
                     {
@@ -104,8 +103,7 @@ namespace IxteRex
                         _originalId = (int)e.PageState[ORIGINAL_ID_EXT];
                         _cleanPhotos = (bool)e.PageState[CLEAN_PHOTOS_EXT];
                         _restoreEst = true;
-                        restored_state = await (HistoryX.GetEstimate(est_id, true));
-                        _curEst = restored_state;
+                        _curEst = await HistoryX.GetEstimate(est_id, true);
 
                         await CreateMetaFields();
                         SetUiFromEst();
@@ -165,7 +163,7 @@ namespace IxteRex
 
                     Estimate estimate = await HistoryX.GetEstimate(_originalId, false);
                     _curEst = await HistoryHelpers.CloneEstimateWithPhotos(estimate);
-                    _cleanPhotos = estimate.SendType == 1 ? true : false;
+                    _cleanPhotos = estimate.SendType == 1;
                     await CreateMetaFields();
                     SetUiFromEst();
 
@@ -191,9 +189,8 @@ namespace IxteRex
         {
 
             var fields = await ServerDataLogic.GetCustomFields();
-            foreach (var item in fields)
+            foreach (var metaTemplate in fields)
             {
-                var metaTemplate = item;
                 var control = new EstimateControl(metaTemplate);
                 _estControls.Add(control);
                 fieldsPanel.Children.Add(control);
@@ -230,8 +227,7 @@ namespace IxteRex
                 }
             }
 
-            var estimate = await HistoryX.SaveEstimate(_curEst);
-            
+            await HistoryX.SaveEstimate(_curEst);
         }
 
         private async void TakePhotoBtn_Click(object sender, RoutedEventArgs e)
@@ -436,7 +432,7 @@ namespace IxteRex
         private async Task SaveEstimate()
         {
             var savedEst = await HistoryX.GetEstimate(_originalId, false);
-            if (savedEst.SendType == 0)
+            if (savedEst.SendType == SendType.Manual)
             {
                 await ReplaceEstimate();
                 return;

@@ -131,7 +131,7 @@ namespace IxteRex
                 ColumnDefinition c1 = new ColumnDefinition();
                 ColumnDefinition c2 = new ColumnDefinition();
                 c1.Width = new GridLength(1, GridUnitType.Star);
-                c2.Width = new GridLength(0, GridUnitType.Auto);
+                c2.Width = GridLength.Auto;
                 panel.ColumnDefinitions.Add(c1);
                 panel.ColumnDefinitions.Add(c2);
                 panel.Children.Add(estNote);

@@ -18,9 +18,8 @@ namespace IxteRex.Helpers
             {
                 var now = DateTime.Now;
                 string resizedPhotoPath = PathHelpers.GetNewPhotoPath(curEst);
-                var destFolder = await Bridge.FileBridge.CreateFoldersToFile(resizedPhotoPath);
-                StorageFile newFile = await Bridge.FileBridge.PathToFile(resizedPhotoPath, true);
-                StorageFile resizedImageFile = newFile;
+                await Bridge.FileBridge.CreateFoldersToFile(resizedPhotoPath);
+                StorageFile resizedImageFile = await Bridge.FileBridge.PathToFile(resizedPhotoPath, true);
 
                 await PhotoEncoder.ResizeImageOrig(inputPhoto, Consts.MinPhotoSize, resizedImageFile);
 
@@ -129,7 +128,7 @@ namespace IxteRex.Helpers
                     await encoder.FlushAsync();
                 }
             }
-            return resizedImageFile as IStorageFile;
+            return resizedImageFile;
         }
     }
 }

@@ -13,16 +13,14 @@ namespace IxteRex.Logic
     {
         public static async Task<List<EstimateModel>> GetAllEstModels()
         {
-            List<EstimateModel> estModels = await Connect().Table<EstimateModel>()
+            return await Connect().Table<EstimateModel>()
                 .OrderByDescending(x => x.id).ToListAsync();
-            return estModels;
         }
 
         public static async Task<List<EstimateModel>> GetEstModels(int sendType)
         {
-            List<EstimateModel> estModels = await Connect().Table<EstimateModel>()
+            return await Connect().Table<EstimateModel>()
                 .Where(x => x.SendType == sendType).OrderByDescending(x => x.id).ToListAsync();
-            return estModels;
         }
 
         public static async Task<EstimateModel> GetModel(int id)
@@ -30,8 +28,7 @@ namespace IxteRex.Logic
             SQLiteAsyncConnection connection = Connect();
             try
             {
-                EstimateModel item = await connection.GetAsync<EstimateModel>(id);
-                return item;
+                return await connection.GetAsync<EstimateModel>(id);
             }
             catch (InvalidOperationException)
             {

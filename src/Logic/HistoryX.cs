@@ -58,8 +58,7 @@ namespace IxteRex.Logic
 
             if(est.Id == -1)
             {
-                var eId = await HistoryDb.CreateModel(_model);
-                est.Id = eId;
+                est.Id = await HistoryDb.CreateModel(_model);
             }
             else
                 await HistoryDb.UpdateModel(_model);

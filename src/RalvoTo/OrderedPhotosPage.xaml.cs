@@ -224,7 +224,7 @@ namespace RalvoTo
             try
             {
                 var photoPath = PathHelpers.GetNewPhotoPath(_curEst, null);
-                StorageFolder folder = await FileBridge.CreateFoldersToFile(photoPath);
+                await FileBridge.CreateFoldersToFile(photoPath);
                 var photoFile = await FileBridge.PathToFile(photoPath, true);
 
 
