@@ -6,7 +6,7 @@ using Xunit;
 
 namespace IxteRex.Tests
 {
-    // The first commit's own self-tests, run on a UI thread as the app runs them.
+    // The app's own self-tests (src/Tests), run on a UI thread as the app runs them.
     public class SelfTests : IAsyncLifetime
     {
         // As App.OnLaunched does before any page reads or saves an estimate.
